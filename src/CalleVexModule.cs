@@ -51,7 +51,7 @@ public class CalleVexModule : EverestModule {
             // every 4π seconds, about 12.6 s, and the same angle spins each image.
             var time = Engine.Scene.TimeActive / 2 + MathF.PI * 2 * i / count;
             var pos = new Vector2(MathF.Cos(time), MathF.Sin(time)) * radius;
-            var halfSize = Vector2.One / 2;
+            var halfSize = new Vector2(texture.Width, texture.Height) / 2;
             var scale = 1;
             texture.Draw(center + pos, halfSize, Color.White, scale, time);
         }

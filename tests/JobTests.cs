@@ -53,11 +53,11 @@ public class JobTests : IDisposable {
         Engine.DeltaTime = 10;
         var (glow, clock, space) = (GFX.Game["util/bloomgradient"], GFX.Game["bgs/NTMC/lobby/clockA"], MTN.Mountain["NTMC/0-Lobbies/space"].Texture);
         var mountain = new MountainModel { Rings = { new() { Texture = space }, new() { Texture = glow.Texture } } };
-        // Within a texture's size of the target; moved by velocity × DeltaTime, or by that ± (limit + size) where it wrapped.
+        // Within a texture's size of the target; moved by velocity × DeltaTime, or by that + (limit + size) or − (limit + 2 × size) where it wrapped.
         void Moved(float now, float before, float size, float limit, float min, float max) {
             var d = now - before;
             Assert.InRange(now, -size, limit + size);
-            Assert.InRange(d > max * 10 ? d - limit - size : d < min * 10 ? d + limit + size : d, min * 10, max * 10);
+            Assert.InRange(d > max * 10 ? d - limit - size : d < min * 10 ? d + limit + 2 * size : d, min * 10, max * 10);
         }
         Drawn[] before = null;
         for (var frame = 0; frame < 8; frame++) {

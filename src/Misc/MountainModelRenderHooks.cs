@@ -92,8 +92,8 @@ public static class MountainModelRenderHooks {
                 // before reappearing past the other edge, so it never pops into view.
                 if (Particles[index].Position.X < -width) Particles[index].Position.X += SpaceWidth + width;
                 if (Particles[index].Position.Y < -height) Particles[index].Position.Y += SpaceHeight + height;
-                if (Particles[index].Position.X > SpaceWidth + width) Particles[index].Position.X -= SpaceWidth + width;
-                if (Particles[index].Position.Y > SpaceHeight + height) Particles[index].Position.Y -= SpaceHeight + height;
+                if (Particles[index].Position.X > SpaceWidth + width) Particles[index].Position.X -= SpaceWidth + width * 2;
+                if (Particles[index].Position.Y > SpaceHeight + height) Particles[index].Position.Y -= SpaceHeight + height * 2;
             }
 
             spriteBatch.Draw(ParticleTexture.Texture.Texture_Safe, Particles[index].Position, ParticleTexture.ClipRect, Color.White * Particles[index].Alpha, 0, Vector2.Zero, Particles[index].Scale, SpriteEffects.None, 0);
@@ -112,8 +112,8 @@ public static class MountainModelRenderHooks {
                 CParticles[index].Rotation -= CParticles[index].RotationSpeed * Engine.DeltaTime;
                 if (CParticles[index].Position.X < -width) CParticles[index].Position.X += SpaceWidth + width;
                 if (CParticles[index].Position.Y < -height) CParticles[index].Position.Y += SpaceHeight + height;
-                if (CParticles[index].Position.X > SpaceWidth + width) CParticles[index].Position.X -= SpaceWidth + width;
-                if (CParticles[index].Position.Y > SpaceHeight + height) CParticles[index].Position.Y -= SpaceHeight + height;
+                if (CParticles[index].Position.X > SpaceWidth + width) CParticles[index].Position.X -= SpaceWidth + width * 2;
+                if (CParticles[index].Position.Y > SpaceHeight + height) CParticles[index].Position.Y -= SpaceHeight + height * 2;
             }
             
             spriteBatch.Draw(CParticleTexture.Texture.Texture_Safe, CParticles[index].Position, CParticleTexture.ClipRect, Color.Black * CParticles[index].Alpha,
