@@ -22,10 +22,10 @@ public static class MountainModelRenderHooks {
     private static readonly VirtualRenderTarget FogTarget = VirtualContent.CreateRenderTarget("ntmc-fog-target", SpaceWidth, SpaceHeight);
 
     private static readonly Particle[] Particles = new Particle[150];
-    private static readonly Particle[] CParticles = new Particle[40];
+    private static readonly Particle[] ClockParticles = new Particle[40];
 
     private static readonly MTexture ParticleTexture = GFX.Game["util/bloomgradient"];
-    private static readonly MTexture CParticleTexture = GFX.Game["bgs/NTMC/lobby/clockA"];
+    private static readonly MTexture ClockParticleTexture = GFX.Game["bgs/NTMC/lobby/clockA"];
 
     /// <summary>
     /// Particles are created lazily on first render; they are static, so they carry over between
@@ -58,8 +58,8 @@ public static class MountainModelRenderHooks {
                 };
             }
 
-            for (var index = 0; index < CParticles.Length; index++) {
-                CParticles[index] = new Particle() {
+            for (var index = 0; index < ClockParticles.Length; index++) {
+                ClockParticles[index] = new Particle() {
                     Position = new Vector2(Calc.Random.Next(SpaceWidth), Calc.Random.Next(SpaceHeight)),
                     Velocity = new Vector2(-Calc.Random.Next(15, 35), Calc.Random.Next(-5, 5)),
                     Scale = Calc.Random.Next(50, 100) / 100f,
@@ -103,21 +103,21 @@ public static class MountainModelRenderHooks {
         // Clock particles are drawn dark with alpha blending, so they need a separate batch from
         // the additive glow.
         spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-        for (var index = 0; index < CParticles.Length; index++) {
-            var width = CParticleTexture.Width;
-            var height = CParticleTexture.Height;
+        for (var index = 0; index < ClockParticles.Length; index++) {
+            var width = ClockParticleTexture.Width;
+            var height = ClockParticleTexture.Height;
 
             {
-                CParticles[index].Position += CParticles[index].Velocity * Engine.DeltaTime;
-                CParticles[index].Rotation -= CParticles[index].RotationSpeed * Engine.DeltaTime;
-                if (CParticles[index].Position.X < -width) CParticles[index].Position.X += SpaceWidth + width;
-                if (CParticles[index].Position.Y < -height) CParticles[index].Position.Y += SpaceHeight + height;
-                if (CParticles[index].Position.X > SpaceWidth + width) CParticles[index].Position.X -= SpaceWidth + width * 2;
-                if (CParticles[index].Position.Y > SpaceHeight + height) CParticles[index].Position.Y -= SpaceHeight + height * 2;
+                ClockParticles[index].Position += ClockParticles[index].Velocity * Engine.DeltaTime;
+                ClockParticles[index].Rotation -= ClockParticles[index].RotationSpeed * Engine.DeltaTime;
+                if (ClockParticles[index].Position.X < -width) ClockParticles[index].Position.X += SpaceWidth + width;
+                if (ClockParticles[index].Position.Y < -height) ClockParticles[index].Position.Y += SpaceHeight + height;
+                if (ClockParticles[index].Position.X > SpaceWidth + width) ClockParticles[index].Position.X -= SpaceWidth + width * 2;
+                if (ClockParticles[index].Position.Y > SpaceHeight + height) ClockParticles[index].Position.Y -= SpaceHeight + height * 2;
             }
             
-            spriteBatch.Draw(CParticleTexture.Texture.Texture_Safe, CParticles[index].Position, CParticleTexture.ClipRect, Color.Black * CParticles[index].Alpha,
-                CParticles[index].Rotation, new Vector2(width / 2f, height / 2f), CParticles[index].Scale, SpriteEffects.None, 0);
+            spriteBatch.Draw(ClockParticleTexture.Texture.Texture_Safe, ClockParticles[index].Position, ClockParticleTexture.ClipRect, Color.Black * ClockParticles[index].Alpha,
+                ClockParticles[index].Rotation, new Vector2(width / 2f, height / 2f), ClockParticles[index].Scale, SpriteEffects.None, 0);
         }
 
         spriteBatch.End();
