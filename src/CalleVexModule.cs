@@ -52,8 +52,7 @@ public class CalleVexModule : EverestModule {
             var time = Engine.Scene.TimeActive / 2 + MathF.PI * 2 * i / count;
             var pos = new Vector2(MathF.Cos(time), MathF.Sin(time)) * radius;
             var halfSize = new Vector2(texture.Width, texture.Height) / 2;
-            var scale = 1;
-            texture.Draw(center + pos, halfSize, Color.White, scale, time);
+            texture.Draw(center + pos, halfSize, Color.White, 1, time);
         }
     }
 }

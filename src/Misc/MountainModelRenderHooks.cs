@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Monocle;
 using MonoMod.Cil;
-using static Celeste.Mod.calleVex.CalleVexModule;
 
 namespace Celeste.Mod.calleVex.Misc;
 

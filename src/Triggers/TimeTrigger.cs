@@ -1,4 +1,3 @@
-using Celeste.Mod.calleVex;
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;
